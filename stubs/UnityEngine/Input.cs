@@ -1,0 +1,36 @@
+// Stand-in for Unity's keyboard input (UnityEngine): the keys that the scene host holds down.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        None = 0,
+        Space = 32,
+        UpArrow = 273,
+        DownArrow = 274,
+        RightArrow = 275,
+        LeftArrow = 276,
+    }
+
+    public static class Input
+    {
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
+
+        public static void SetKey(KeyCode key, bool down)
+        {
+            if (down)
+            {
+                held.Add(key);
+            }
+            else
+            {
+                held.Remove(key);
+            }
+        }
+
+        internal static void Reset() => held.Clear();
+
+        public static bool GetKey(KeyCode key) => held.Contains(key);
+    }
+}
