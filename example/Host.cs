@@ -198,7 +198,7 @@ public static class Host
     static void Show(string name)
     {
         var all = Ordered();
-        foreach (var go in name == null ? all : new List<GameObject> { Find(name) })
+        foreach (var go in name == null ? all : name.Contains("#") ? new List<GameObject> { Find(name) } : all.Where(o => o.name == name).ToList())
         {
             int depth = 0;
             for (var t = go.transform.parent; t != null; t = t.parent)

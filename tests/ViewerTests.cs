@@ -69,6 +69,7 @@ public class ViewerTests : SceneTest
     [Fact]
     public void EveryToolGoesBackUnderPlayerWhenLetGo()
     {
+        Run("frames 1");
         foreach (string tool in new[] { "SetParent", "CtrlPlayerPos", "CtrlPlayerHeight", "CtrlPlayerAngle", "CtrlPlayerScale", "Exit", "Hide" })
         {
             Run("grab L " + tool + "\nframes 1\nmove L 0 3 0");

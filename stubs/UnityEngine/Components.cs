@@ -84,21 +84,17 @@ namespace UnityEngine
 
     public class MeshCollider : Collider
     {
-        public override Bounds bounds
-        {
-            get
-            {
-                var filter = GetComponent<MeshFilter>();
-                PrimitiveType type = filter != null ? filter.primitive : PrimitiveType.Cube;
-                Vector3 size = type == PrimitiveType.Plane ? new Vector3(10, 0, 10) : type == PrimitiveType.Quad ? new Vector3(1, 1, 0) : Vector3.one;
-                return Bounds.Around(transform, Vector3.zero, size);
-            }
-        }
+        public override Bounds bounds => Bounds.Around(transform, Vector3.zero, GetComponent<MeshFilter>()?.Size ?? Vector3.one);
     }
 
     public class MeshFilter : Component
     {
         internal PrimitiveType primitive = PrimitiveType.Cube;
+
+        internal Vector3 Size =>
+            primitive == PrimitiveType.Plane ? new Vector3(10, 0, 10) :
+            primitive == PrimitiveType.Quad ? new Vector3(1, 1, 0) :
+            primitive == PrimitiveType.Capsule || primitive == PrimitiveType.Cylinder ? new Vector3(1, 2, 1) : Vector3.one;
     }
 
     public class Rigidbody : Component

@@ -145,6 +145,10 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
             components.Add(c);
+            if (c is BoxCollider box && GetComponent<MeshFilter>() is MeshFilter mesh)
+            {
+                box.size = mesh.Size;
+            }
             if (activeInHierarchy)
             {
                 Engine.Wake(c);
@@ -197,11 +201,9 @@ namespace UnityEngine
                     go.AddComponent<SphereCollider>();
                     break;
                 case PrimitiveType.Cube:
-                    go.AddComponent<BoxCollider>();
-                    break;
                 case PrimitiveType.Capsule:
                 case PrimitiveType.Cylinder:
-                    go.AddComponent<BoxCollider>().size = new Vector3(1, 2, 1);
+                    go.AddComponent<BoxCollider>();
                     break;
                 default:
                     go.AddComponent<MeshCollider>();
