@@ -14,6 +14,7 @@ namespace UnityEngine
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
+        static readonly List<Action> nextFrame = new List<Action>();
         static HashSet<KeyValuePair<Collider, Collider>> contacts = new HashSet<KeyValuePair<Collider, Collider>>();
         static readonly Dictionary<Type, Dictionary<string, MethodInfo>> methods = new Dictionary<Type, Dictionary<string, MethodInfo>>();
 
@@ -26,6 +27,7 @@ namespace UnityEngine
             objects.Clear();
             pendingDestroys.Clear();
             coroutines.Clear();
+            nextFrame.Clear();
             contacts.Clear();
             QuitRequested = false;
             Time.time = 0;
@@ -36,10 +38,25 @@ namespace UnityEngine
 
         internal static void Register(GameObject go) => objects.Add(go);
 
+        /// <summary>Work that finishes at the start of the next frame, as a loader's asynchronous steps do.</summary>
+        internal static void NextFrame(Action action) => nextFrame.Add(action);
+
         public static void Frame()
         {
             Time.frameCount++;
             Time.time += Time.deltaTime;
+            foreach (Action action in nextFrame.ToList())
+            {
+                nextFrame.Remove(action);
+                try
+                {
+                    action();
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
             foreach (Component c in Live().Where(c => !c.started))
             {
                 if (!c.started && Running(c))
@@ -280,6 +297,15 @@ namespace UnityEngine
             if (value is Object o && !ReferenceEquals(o, null) && map.TryGetValue(o, out Object mapped))
             {
                 return mapped;
+            }
+            if (value is IDictionary dict && value.GetType().IsGenericType)
+            {
+                var copy = (IDictionary)Activator.CreateInstance(value.GetType());
+                foreach (DictionaryEntry entry in dict)
+                {
+                    copy[entry.Key] = Remap(entry.Value, map);
+                }
+                return copy;
             }
             if (value is IList list && value.GetType().IsGenericType)
             {
