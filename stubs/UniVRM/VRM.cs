@@ -35,6 +35,7 @@ namespace VRM
         public UssageLicense SexualUssage;
         public UssageLicense CommercialUssage;
         public string OtherLicenseUrl;
+        public string LicenseName;
     }
 
     public class VRMMeta : MonoBehaviour
@@ -65,6 +66,7 @@ namespace VRM
                 SexualUssage = Parse(meta["sexualUssageName"], UssageLicense.Disallow),
                 CommercialUssage = Parse(meta["commercialUssageName"], UssageLicense.Disallow),
                 OtherLicenseUrl = (string)meta["otherLicenseUrl"],
+                LicenseName = (string)meta["licenseName"],
             };
             result.name = result.Title;
             int texture = (int?)meta["texture"] ?? -1;

@@ -28,11 +28,24 @@ namespace UnityEngine
     public class Animation : Behaviour
     {
         public bool isPlaying;
+        float startTime;
+
+        /// <summary>The importer's clip: puts the pose of a time since the start on the model.</summary>
+        internal System.Action<float> Clip;
 
         public bool Play()
         {
             isPlaying = true;
+            startTime = Time.time;
             return true;
+        }
+
+        void Update()
+        {
+            if (isPlaying && Clip != null)
+            {
+                Clip(Time.time - startTime);
+            }
         }
     }
 

@@ -106,6 +106,12 @@ namespace UnityEngine
         public float maxAngularVelocity = 7;
     }
 
+    [RequireComponent(typeof(Rigidbody))]
+    public class FixedJoint : Component
+    {
+        public Rigidbody connectedBody;
+    }
+
     public class Renderer : Component
     {
         public bool enabled = true;
