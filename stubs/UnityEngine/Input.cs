@@ -34,3 +34,14 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => held.Contains(key);
     }
 }
+
+namespace UnityEngine
+{
+    /// <summary>Stand-in for Unity's PlayerPrefs: kept in memory.</summary>
+    public static class PlayerPrefs
+    {
+        static readonly System.Collections.Generic.Dictionary<string, string> values = new System.Collections.Generic.Dictionary<string, string>();
+
+        public static void SetString(string key, string value) => values[key] = value;
+    }
+}
