@@ -97,6 +97,14 @@ namespace UnityEngine
             primitive == PrimitiveType.Capsule || primitive == PrimitiveType.Cylinder ? new Vector3(1, 2, 1) : Vector3.one;
     }
 
+    public enum ForceMode
+    {
+        Force = 0,
+        Impulse = 1,
+        VelocityChange = 2,
+        Acceleration = 5,
+    }
+
     public class Rigidbody : Component
     {
         public bool useGravity = true;
@@ -104,6 +112,26 @@ namespace UnityEngine
         public Vector3 velocity;
         public Vector3 angularVelocity;
         public float maxAngularVelocity = 7;
+        public float mass = 1;
+
+        /// <summary>A torque in the body's own axes; its spin is capped at maxAngularVelocity.</summary>
+        public void AddRelativeTorque(Vector3 torque, ForceMode mode)
+        {
+            Vector3 change = transform.rotation * torque;
+            if (mode == ForceMode.Force || mode == ForceMode.Acceleration)
+            {
+                change *= Time.fixedDeltaTime;
+            }
+            if (mode == ForceMode.Force || mode == ForceMode.Impulse)
+            {
+                change /= mass;
+            }
+            angularVelocity += change;
+            if (angularVelocity.magnitude > maxAngularVelocity)
+            {
+                angularVelocity = angularVelocity.normalized * maxAngularVelocity;
+            }
+        }
     }
 
     [RequireComponent(typeof(Rigidbody))]
@@ -151,6 +179,31 @@ namespace UnityEngine
 
     public class Shader : Object
     {
+        // Unity's built-in shaders that the scene's materials use.
+        static readonly Dictionary<string, Shader> builtIn = new Dictionary<string, Shader>
+        {
+            ["Standard"] = new Shader { name = "Standard" },
+            ["Unlit/Texture"] = new Shader { name = "Unlit/Texture" },
+            ["Skybox/Panoramic"] = new Shader { name = "Skybox/Panoramic" },
+        };
+        static readonly List<string> propertyNames = new List<string>();
+
+        Shader()
+        {
+        }
+
+        public static Shader Find(string name) => builtIn.TryGetValue(name, out Shader s) ? s : null;
+
+        public static int PropertyToID(string name)
+        {
+            if (!propertyNames.Contains(name))
+            {
+                propertyNames.Add(name);
+            }
+            return propertyNames.IndexOf(name);
+        }
+
+        internal static string NameOf(int id) => propertyNames[id];
     }
 
     public class Material : Object
@@ -178,6 +231,22 @@ namespace UnityEngine
         public void SetTexture(string key, Texture value) => properties[key] = value;
         public Texture GetTexture(string key) => Get<Texture>(key);
         public bool HasProperty(string key) => properties.ContainsKey(key);
+        public void SetFloat(string key, float value) => properties[key] = value;
+        public void SetFloat(int id, float value) => SetFloat(Shader.NameOf(id), value);
+        public float GetFloat(string key) => Get<float>(key);
+        public float GetFloat(int id) => GetFloat(Shader.NameOf(id));
+
+        public Vector2 mainTextureOffset
+        {
+            get => Get<Vector2>("_MainTex_ST_Offset");
+            set => properties["_MainTex_ST_Offset"] = value;
+        }
+
+        public Vector2 mainTextureScale
+        {
+            get => properties.TryGetValue("_MainTex_ST_Scale", out object v) ? (Vector2)v : new Vector2(1, 1);
+            set => properties["_MainTex_ST_Scale"] = value;
+        }
 
         public Color color
         {
