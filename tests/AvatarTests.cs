@@ -52,7 +52,7 @@ public class AvatarTests : SceneTest
         Assert.Equal("作者のみ", Text("PersonalOK", "License_World"));
         Assert.Equal("DefaultThumbnail", Find("License_World").GetComponentInChildren<Renderer>().material.mainTexture.name);
         Run("drop L\ngrab R No_World\nframes 1\ndrop R\nframes 2");
-        Assert.Empty(Host.Ordered().Where(o => o.name == "VRM"));
+        Assert.DoesNotContain(Host.Ordered(), o => o.name == "VRM");
         Assert.False(Find("License_World").activeSelf);
         Assert.Equal("VRM", Find("LoadVRM_WorldText").GetComponent<TextMesh>().text);
     }

@@ -43,7 +43,7 @@ public class PhotoTests : SceneTest
         Assert.Same(panel.transform, key.GetComponent<LinkScale>().Target);
         Assert.Equal(file, Path.GetFullPath(key.GetComponent<Photo>().Path.Replace('\\', '/')));
         Assert.Equal(1, Find("SE").GetComponent<AudioSource>().playCount);
-        Assert.Single(Host.Ordered().Where(o => o.GetComponent<LinkScale>() != null));
+        Assert.Single(Host.Ordered(), o => o.GetComponent<LinkScale>() != null);
     }
 
     [Fact]
@@ -113,7 +113,7 @@ public class PhotoTests : SceneTest
         Run("grab L LoadIMG\nframes 1\npress L A\npress L B\nframes 1\nstick L 0 1\nframes 1");
         Assert.Contains("InvalidOperationException", Output.ToString());
         Near(new Vector3(0, 0.2f, -1.5f), Find("IMG").transform.localPosition);
-        Assert.Empty(Host.Ordered().Where(o => o.name == "Quad"));
+        Assert.DoesNotContain(Host.Ordered(), o => o.name == "Quad");
     }
 
     [Fact]

@@ -7,6 +7,7 @@ namespace Valve.VR.InteractionSystem
     {
         public SteamVR_ActionSet activateActionSetOnAttach;
 
+        [field: System.NonSerialized]
         public Hand attachedToHand { get; internal set; }
     }
 

@@ -280,7 +280,7 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     bool serialized = (f.IsPublic && !f.IsNotSerialized) || f.IsDefined(typeof(SerializeField), false);
-                    if (engineType || serialized)
+                    if (engineType ? !f.IsNotSerialized : serialized)
                     {
                         f.SetValue(dst, Remap(f.GetValue(src), map));
                     }
