@@ -14,9 +14,6 @@ namespace UnityEngine
             max = center + size / 2;
         }
 
-        public Vector3 center => (min + max) / 2;
-        public Vector3 size => max - min;
-
         public bool Intersects(Bounds o) =>
             min.x <= o.max.x && max.x >= o.min.x && min.y <= o.max.y && max.y >= o.min.y && min.z <= o.max.z && max.z >= o.min.z;
 

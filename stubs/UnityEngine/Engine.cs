@@ -331,8 +331,6 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner) => coroutines.RemoveAll(co => co.owner == owner);
-
         static void Step(Coroutine co)
         {
             try
@@ -420,8 +418,6 @@ namespace UnityEngine
     {
         public static void Log(object message) => Console.WriteLine(message);
         public static void LogFormat(string format, params object[] args) => Console.WriteLine(format, args);
-        public static void LogWarning(object message) => Console.WriteLine(message);
-        public static void LogError(object message) => Console.WriteLine(message);
         public static void LogException(Exception e) => Console.WriteLine(e.GetType().FullName + ": " + e.Message + "\n" + e.StackTrace);
     }
 
@@ -443,7 +439,5 @@ namespace UnityEngine
         }
 
         public static int NameToLayer(string layerName) => Array.IndexOf(Names(), layerName);
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < Names().Length ? Names()[layer] : "";
     }
 }
