@@ -128,7 +128,8 @@ public static class Host
                     UnityEngine.Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1]), w[0] == "key");
                     break;
                 case "type":
-                    TypeText(Find(w[1]), line.Substring(line.IndexOf(w[1], 4, StringComparison.Ordinal) + w[1].Length).Trim());
+                    var field = Find(w[1]).GetComponent<UnityEngine.UI.InputField>() ?? throw new ArgumentException(w[1] + " is no input field");
+                    field.text = line.Substring(line.IndexOf(w[1], 4, StringComparison.Ordinal) + w[1].Length).Trim();
                     break;
                 case "click":
                     Click(Find(w[1]), w[2]);
@@ -153,24 +154,6 @@ public static class Host
         catch (Exception e) when (e is ArgumentException || e is InvalidOperationException || e is IndexOutOfRangeException || e is FormatException)
         {
             Console.WriteLine("error: " + line + ": " + e.Message);
-        }
-    }
-
-    static void TypeText(GameObject go, string text)
-    {
-        var field = go.GetComponents<Component>().Select(c => c.GetType().GetProperty("text") ?? (MemberInfo)c.GetType().GetField("text"))
-            .Zip(go.GetComponents<Component>(), (m, c) => (m, c)).FirstOrDefault(p => p.m != null);
-        if (field.m is PropertyInfo p)
-        {
-            p.SetValue(field.c, text);
-        }
-        else if (field.m is FieldInfo f)
-        {
-            f.SetValue(field.c, text);
-        }
-        else
-        {
-            throw new ArgumentException(go.name + " has no text");
         }
     }
 

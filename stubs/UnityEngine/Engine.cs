@@ -45,9 +45,10 @@ namespace UnityEngine
         {
             Time.frameCount++;
             Time.time += Time.deltaTime;
-            foreach (Action action in nextFrame.ToList())
+            List<Action> due = nextFrame.ToList();
+            nextFrame.Clear();
+            foreach (Action action in due)
             {
-                nextFrame.Remove(action);
                 try
                 {
                     action();
@@ -57,7 +58,7 @@ namespace UnityEngine
                     Debug.LogException(e);
                 }
             }
-            foreach (Component c in Live().Where(c => !c.started))
+            foreach (Component c in Live())
             {
                 if (!c.started && Running(c))
                 {
