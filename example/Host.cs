@@ -212,16 +212,19 @@ public static class Host
         {
             foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
-                if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && Simple(f.FieldType))
+                if (f.IsPublic || f.IsDefined(typeof(SerializeField), false))
                 {
-                    parts.Add(f.Name + "=" + Format(f.GetValue(c)));
+                    Field(parts, f.Name, f.FieldType, f.GetValue(c));
                 }
             }
         }
         if (c is Renderer r && r.sharedMaterial != null)
         {
-            var tex = r.sharedMaterial.mainTexture;
-            parts.Add("material=" + r.sharedMaterial.name + (tex != null ? " texture=" + tex.width + "x" + tex.height : ""));
+            parts.Add("material=" + Format(r.sharedMaterial));
+        }
+        if (c is SkinnedMeshRenderer skin)
+        {
+            parts.AddRange(skin.weights.Select(w => "blendShape" + w.Key + "=" + Format(w.Value)));
         }
         if (c is Interactable i && i.attachedToHand != null)
         {
@@ -230,6 +233,37 @@ public static class Host
         return parts.Count == 0 ? "" : " " + string.Join(" ", parts);
     }
 
+    /// <summary>A simple value, a material with the properties set on it, or a nested settings object's fields (Unity's serializable classes), with Transforms by name.</summary>
+    static void Field(List<string> parts, string name, Type type, object value)
+    {
+        if (Simple(type))
+        {
+            parts.Add(name + "=" + Format(value));
+        }
+        else if (value is Material m)
+        {
+            parts.Add(name + "=" + Format(m));
+        }
+        else if (value != null && type.IsClass && type.IsSerializable && type != typeof(string) && !typeof(UnityEngine.Object).IsAssignableFrom(type) && !typeof(IEnumerable).IsAssignableFrom(type))
+        {
+            foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                if (f.FieldType == typeof(Transform))
+                {
+                    var t = (Transform)f.GetValue(value);
+                    parts.Add(name + "." + f.Name + "=" + (t == null ? "-" : t.name));
+                }
+                else
+                {
+                    Field(parts, name + "." + f.Name, f.FieldType, f.GetValue(value));
+                }
+            }
+        }
+    }
+
     static string Format(object v) =>
-        v is float f ? f.ToString("0.###", CultureInfo.InvariantCulture) : v is string s ? "\"" + s + "\"" : Convert.ToString(v, CultureInfo.InvariantCulture);
+        v is float f ? f.ToString("0.###", CultureInfo.InvariantCulture) : v is string s ? "\"" + s + "\"" :
+        v is Texture t ? t.width + "x" + t.height :
+        v is Material m ? m.name + "(" + string.Join(" ", m.properties.Select(p => p.Key + "=" + Format(p.Value))) + ")" :
+        Convert.ToString(v, CultureInfo.InvariantCulture);
 }

@@ -81,6 +81,8 @@ public class AvatarTests : SceneTest
         Run("frames 1");
         Near(30, body.GetBlendShapeWeight(7));
         Near(0, body.GetBlendShapeWeight(6));
+        Run("show Body");
+        Assert.Contains("blendShape6=0 blendShape7=30", Output.ToString());
 
         var eye = With<LinkEye>().Single().transform;
         eye.position = Find("LeftEye").transform.position + new Vector3(1, 0, 0);
@@ -122,7 +124,7 @@ public class AvatarTests : SceneTest
         File.WriteAllText(Path.Combine(Content, "BVH", "wave.bvh"), string.Join("\n",
             "HIERARCHY", "ROOT Hips", "{", "OFFSET 0 90 0", "CHANNELS 6 Xposition Yposition Zposition Zrotation Xrotation Yrotation",
             "JOINT LeftArm", "{", "OFFSET 15 40 0", "CHANNELS 3 Zrotation Xrotation Yrotation", "End Site", "{", "OFFSET 25 0 0", "}", "}", "}",
-            "MOTION", "Frames: 2", "Frame Time: 0.0111111", "0 90 0 0 0 0 0 0 0", "0 90 0 0 0 0 40 0 0"));
+            "MOTION", "Frames: 2", "Frame Time: 0.0111111", "0 90 0 0 0 0 0 0 0", "0 95 0 0 0 0 40 0 0"));
         Pick("Animation", Models.Humanoid("Alice"));
         Run("release L A\nrelease L B\nframes 1\nmove R Cube\nframes 2\npress L A\npress L B\nframes 2");
         Accept("Animation");
@@ -132,10 +134,12 @@ public class AvatarTests : SceneTest
         Assert.True(Find("Body").GetComponent<SkinnedMeshRenderer>().updateWhenOffscreen);
         Assert.Equal("KEY", With<LinkAngPos2>().Single().name);
         var arm = Find("LeftUpperArm").transform;
+        var hips = skeleton.transform.parent.GetComponent<Animator>().GetBoneTransform(HumanBodyBones.Hips);
         Run("frames 1");
-        float first = arm.eulerAngles.z;
+        float first = arm.eulerAngles.z, firstHeight = hips.localPosition.y;
         Run("frames 1");
         Near(40, System.Math.Abs((arm.eulerAngles.z - first + 540) % 360 - 180), 0.01f);
+        Near(0.05f, System.Math.Abs(hips.localPosition.y - firstHeight));
     }
 
     [Fact]
@@ -152,6 +156,8 @@ public class AvatarTests : SceneTest
         knee.eulerAngles = new Vector3(0, 25, 0);
         Run("frames 1");
         Near(25, ik.rightLeg.swivelOffset);
+        Run("show VRM");
+        Assert.Contains("solver.rightLeg.target=" + ik.rightLeg.target.name + " solver.rightLeg.positionWeight=1 solver.rightLeg.rotationWeight=1 solver.rightLeg.swivelOffset=25", Output.ToString());
         Assert.Equal(4, With<BillBoard>().Length);
         Run("grab R " + ik.rightArm.target.name + "\ndrop R\nframes 1");
         Assert.Equal("KEY", ik.rightArm.target.parent.name);

@@ -44,6 +44,13 @@ public class PhotoTests : SceneTest
         Assert.Equal(file, Path.GetFullPath(key.GetComponent<Photo>().Path.Replace('\\', '/')));
         Assert.Equal(1, Find("SE").GetComponent<AudioSource>().playCount);
         Assert.Single(Host.Ordered(), o => o.GetComponent<LinkScale>() != null);
+
+        Run("grab R Target\nmove R 0 3 2\ndrop R\nframes 1\nrelease L A\nframes 1\npress L A\nframes 1");
+        Assert.Equal(2, Find("SE").GetComponent<AudioSource>().playCount);
+        Near(Find("PhotoPose").transform.eulerAngles, Find("Plane#2").transform.eulerAngles);
+        Assert.Equal(32, Find("Plane#2").GetComponent<Renderer>().material.mainTexture.width);
+        Assert.Equal(2, Host.Ordered().Count(o => o.name == "KEY"));
+        Assert.DoesNotContain("Exception", Output.ToString());
     }
 
     [Fact]

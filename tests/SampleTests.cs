@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.PostProcessing;
-using Valve.VR;
 using Valve.VR.Extras;
 using Xunit;
 
@@ -17,6 +16,8 @@ public class SampleTests : SceneTest
         var material = wheel.GetComponent<Renderer>().sharedMaterial;
         Assert.Equal("WheelMotionVectors (Instance)", material.name);
         Near(0.1f, material.GetFloat("_MotionAmount"));
+        Run("show Wheel");
+        Assert.Contains("material=WheelMotionVectors (Instance)(_MotionAmount=0.1)", Output.ToString());
         Run("frames 200\nunkey UpArrow\nframes 1");
         Near(-100, wheel.GetComponent<Rigidbody>().angularVelocity.x);
         Near(0.25f, material.GetFloat("_MotionAmount"));
@@ -66,26 +67,27 @@ public class SampleTests : SceneTest
         Assert.False(script.enabled);
         Assert.Null(script.material.mainTexture);
 
-        var frame = new Texture2D(640, 480);
-        SteamVR_TrackedCamera.Connect(frame, new VRTextureBounds_t { uMin = 0.1f, vMin = 0.2f, uMax = 0.9f, vMax = 0.8f },
-            new SteamVR_Utils.RigidTransform(new Vector3(1, 2, 3), Quaternion.Euler(0, 90, 0)));
+        WriteImage("frame.png", 64, 48, 0, 255, 0);
+        Environment.SetEnvironmentVariable("TRACKED_CAMERA_FRAME", "frame.png");
         try
         {
             script.enabled = true;
-            Run("frames 1");
-            Assert.Same(frame, script.material.mainTexture);
-            Near(new Vector3(0.1f, 0.2f, 0), script.material.mainTextureOffset);
-            Near(new Vector3(0.8f, 0.6f, 0), script.material.mainTextureScale);
-            Near(new Vector3(1, 1 / (640f / 480f * 0.8f / 0.6f), 1), script.target.localScale);
-            Near(new Vector3(1, 2, 3), script.target.localPosition);
+            Run("move head 0.5 1.7 0.2\nturn head 0 90 0\nframes 1");
+            var frame = (Texture2D)script.material.mainTexture;
+            Assert.Equal(64, frame.width);
+            Assert.Equal(new Color(0, 1, 0, 1), frame.GetPixel(3, 3));
+            Near(Vector3.zero, script.material.mainTextureOffset);
+            Near(new Vector3(1, 1, 0), script.material.mainTextureScale);
+            Near(new Vector3(1, 0.75f, 1), script.target.localScale);
+            Near(new Vector3(0.5f, 1.7f, 0.2f), script.target.localPosition);
+            Near(new Vector3(0, 90, 0), script.target.localEulerAngles);
             script.cropped = false;
             Run("frames 1");
             Near(new Vector3(1, -1, 0), script.material.mainTextureScale);
-            Near(new Vector3(1, 0.75f, 1), script.target.localScale);
         }
         finally
         {
-            SteamVR_TrackedCamera.Connect(null, default(VRTextureBounds_t), null);
+            Environment.SetEnvironmentVariable("TRACKED_CAMERA_FRAME", null);
         }
     }
 }

@@ -9,6 +9,7 @@ namespace RootMotion.FinalIK
         public IKSolverVR solver = new IKSolverVR();
     }
 
+    [System.Serializable]
     public class IKSolverVR
     {
         public Spine spine = new Spine();
@@ -17,16 +18,19 @@ namespace RootMotion.FinalIK
         public Leg leftLeg = new Leg();
         public Leg rightLeg = new Leg();
 
+        [System.Serializable]
         public class Spine
         {
             public Transform headTarget;
         }
 
+        [System.Serializable]
         public class Arm
         {
             public Transform target;
         }
 
+        [System.Serializable]
         public class Leg
         {
             public Transform target;

@@ -1,5 +1,6 @@
-// Stand-in for SteamVR's tracked devices (Valve.VR): poses that follow the host's hands, and the headset's tracked camera, which is absent unless given one.
+// Stand-in for SteamVR's tracked devices (Valve.VR): poses that follow the host's hands, and the headset's tracked camera, which shows a picture named by a setting.
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Valve.VR.InteractionSystem;
@@ -83,14 +84,15 @@ namespace Valve.VR
         {
             internal int acquired;
             internal Texture2D frame;
-            internal VRTextureBounds_t bounds;
-            internal SteamVR_Utils.RigidTransform? pose;
 
             public bool hasCamera => frame != null;
             public Texture2D texture => acquired > 0 ? frame : null;
-            public VRTextureBounds_t frameBounds => bounds;
-            public bool hasTracking => pose.HasValue;
-            public SteamVR_Utils.RigidTransform transform => pose ?? new SteamVR_Utils.RigidTransform(Vector3.zero, Quaternion.identity);
+            public VRTextureBounds_t frameBounds => new VRTextureBounds_t { uMax = 1, vMax = 1 };
+            public bool hasTracking => hasCamera;
+
+            /// <summary>The camera sits on the headset: its pose is the head's pose in the rig.</summary>
+            public SteamVR_Utils.RigidTransform transform =>
+                new SteamVR_Utils.RigidTransform(Camera.main.transform.localPosition, Camera.main.transform.localRotation);
 
             public void Acquire() => acquired++;
 
@@ -98,19 +100,27 @@ namespace Valve.VR
         }
 
         static readonly VideoStreamTexture[] sources = { new VideoStreamTexture(), new VideoStreamTexture() };
+        static string framePath;
 
-        public static VideoStreamTexture Source(bool undistorted) => sources[undistorted ? 1 : 0];
-
-        /// <summary>The device's side: gives the headset a camera with its frame, bounds and pose (no pose: untracked), or takes it away (null).</summary>
-        public static void Connect(Texture2D frame, VRTextureBounds_t bounds, SteamVR_Utils.RigidTransform? pose)
+        /// <summary>The setting TRACKED_CAMERA_FRAME (an environment variable) names a picture, which is the camera's whole frame; unset, the headset has no camera.</summary>
+        public static VideoStreamTexture Source(bool undistorted)
         {
-            foreach (VideoStreamTexture source in sources)
+            string path = Environment.GetEnvironmentVariable("TRACKED_CAMERA_FRAME");
+            if (path != framePath)
             {
-                source.frame = frame;
-                source.bounds = bounds;
-                source.pose = pose;
-                source.acquired = 0;
+                framePath = path;
+                Texture2D frame = null;
+                if (!string.IsNullOrEmpty(path))
+                {
+                    frame = new Texture2D(1, 1) { name = Path.GetFileName(path) };
+                    frame.LoadImage(File.ReadAllBytes(path));
+                }
+                foreach (VideoStreamTexture source in sources)
+                {
+                    source.frame = frame;
+                }
             }
+            return sources[undistorted ? 1 : 0];
         }
     }
 }

@@ -54,8 +54,10 @@ namespace UniHumanoid
             }
         }
 
-        // BVH is right-handed: the X axis is turned around.
-        static Vector3 ToUnity(Vector3 v) => new Vector3(-v.x, v.y, v.z);
+        // BVH is right-handed, with lengths in centimetres: the X axis is turned around and lengths become metres.
+        const float Metres = 0.01f;
+
+        static Vector3 ToUnity(Vector3 v) => new Vector3(-v.x, v.y, v.z) * Metres;
 
         public void Load()
         {
@@ -142,9 +144,9 @@ namespace UniHumanoid
                     float v = row[i++];
                     switch (channel.ToLowerInvariant())
                     {
-                        case "xposition": pos.x = -v; moved = true; break;
-                        case "yposition": pos.y = v; moved = true; break;
-                        case "zposition": pos.z = v; moved = true; break;
+                        case "xposition": pos.x = -v * Metres; moved = true; break;
+                        case "yposition": pos.y = v * Metres; moved = true; break;
+                        case "zposition": pos.z = v * Metres; moved = true; break;
                         case "xrotation": rot *= Quaternion.AngleAxis(v, Vector3.right); break;
                         case "yrotation": rot *= Quaternion.AngleAxis(v, Vector3.up); break;
                         case "zrotation": rot *= Quaternion.AngleAxis(v, Vector3.forward); break;

@@ -52,7 +52,7 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public bool updateWhenOffscreen;
-        Dictionary<int, float> weights = new Dictionary<int, float>();
+        internal readonly Dictionary<int, float> weights = new Dictionary<int, float>();
 
         public void SetBlendShapeWeight(int index, float value) => weights[index] = value;
 
