@@ -66,7 +66,7 @@ public class AESCryption : MonoBehaviour
                 {
                     using (var reader = new StreamReader(stream))
                     {
-                        plain = reader.ReadLine();
+                        plain = reader.ReadToEnd();
                     }
                 }
             }

@@ -78,9 +78,9 @@ public class LinkHand : MonoBehaviour
             gameObject.GetComponent<Renderer>().material = MatAct;
         }
 
-        // Subtracting Offset before converting means the docked rest point maps to about zero, so
-        // the fingers stay straight until the handle moves.
-        var Vect = -Target.InverseTransformPoint(transform.position - Offset);
+        // Subtracting Offset after converting means the docked rest point maps to zero, so the
+        // fingers stay straight until the handle moves.
+        var Vect = -(Target.InverseTransformPoint(transform.position) - Offset);
         // Each 0.01 of local y moves the fingers 3 degrees; for example y = 0.1 gives 30 degrees,
         // negated for the right hand so both hands bend the same way.
         float val = Vect.y * 300.0f;

@@ -69,7 +69,7 @@ public class LinkMouth : MonoBehaviour
 
         // Moving the handle 1/3 unit along local y opens the chosen shape fully; for example y =
         // 0.1 gives a weight of 0.3.
-        var Vect = Target.InverseTransformPoint(transform.position - Offset) * -3.0f;
+        var Vect = (Target.InverseTransformPoint(transform.position) - Offset) * -3.0f;
         foreach (var blend in ShapeList)
         {
             float val = 0.0f;

@@ -6,7 +6,7 @@ public class LinkScale : MonoBehaviour
     public Transform Target;
     public Material Mat;
     public Material MatAct;
-    public float Ratio;
+    public float Ratio = 1.0f;
 
     Vector3 Pos;
 
@@ -23,8 +23,9 @@ public class LinkScale : MonoBehaviour
         Pos = Target.position;
 
         var val = Vector3.Distance(Target.position, transform.position);
-        // The gap between them becomes the uniform scale, with z also multiplied by Ratio.
-        Target.localScale = new Vector3(val, val, val * Ratio);
+        // The gap between them becomes the scale, with y and z multiplied by Ratio: a quad is
+        // flat in z and a plane in y, so the other one of the two is the picture's height.
+        Target.localScale = new Vector3(val, val * Ratio, val * Ratio);
 
         if(Target.parent != null)
         {

@@ -33,7 +33,7 @@ public class LinkShape : MonoBehaviour
 
         // Each axis drives a pair of opposite expressions; for example local x = 0.2 gives Joy 0.6
         // and Angry 0.
-        var Vect = Target.InverseTransformPoint(transform.position - Offset) * -3.0f;
+        var Vect = (Target.InverseTransformPoint(transform.position) - Offset) * -3.0f;
         Shape.SetValue(BlendShapePreset.Joy, Mathf.Clamp(Vect.x, 0.0f, 1.0f));
         Shape.SetValue(BlendShapePreset.Angry, Mathf.Clamp(-Vect.x, 0.0f, 1.0f));
         Shape.SetValue(BlendShapePreset.Fun, Mathf.Clamp(Vect.y, 0.0f, 1.0f));

@@ -68,11 +68,11 @@ public class LoadGLB : MonoBehaviour
 
             // Loading fires once, on the frame the second of the two grab buttons goes down while
             // the other is held.
-            if ((GrabActionA.GetStateDown(source) && GrabActionB.GetState(source)  ) ||
-                (GrabActionA.GetState(source) && GrabActionB.GetStateDown(source)  ))
+            if (((GrabActionA.GetStateDown(source) && GrabActionB.GetState(source)  ) ||
+                (GrabActionA.GetState(source) && GrabActionB.GetStateDown(source)  )) &&
+                ItemList.Any(x => x.GetComponent<Item>().State))
             {
-                // First throws if no entry has State set, so a load needs an entry to be marked
-                // selected.
+                // A press with no entry marked selected is ignored, so First always finds one.
                 var item = ItemList.Where(x => x.GetComponent<Item>().State == true).First();
                 ImportVRMAsync(item.GetComponent<Item>().Path);
             }

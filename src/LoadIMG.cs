@@ -50,15 +50,16 @@ public class LoadIMG : MonoBehaviour
                 SetItemList();
             }
 
-            if ((GrabActionA.GetStateDown(source) && GrabActionB.GetState(source)  ) ||
-                (GrabActionA.GetState(source) && GrabActionB.GetStateDown(source)  ))
+            if (((GrabActionA.GetStateDown(source) && GrabActionB.GetState(source)  ) ||
+                (GrabActionA.GetState(source) && GrabActionB.GetStateDown(source)  )) &&
+                ItemList.Any(x => x.GetComponent<Item>().State))
             {
-                // First throws if no entry has State set.
+                // A press with no entry marked is ignored, so First always finds one.
                 var item = ItemList.Where(x => x.GetComponent<Item>().State == true).First();
                 Texture2D tex = ReadImage(item.GetComponent<Item>().Path);
 
                 // Height over width, e.g. a 1920 x 1080 picture gives 0.5625, used to scale the
-                // quad's z and passed to the scale handle.
+                // quad's height and passed to the scale handle.
                 float ratio = (float)tex.height / (float)tex.width;
 
                 var go = GameObject.CreatePrimitive(PrimitiveType.Quad);
@@ -67,7 +68,7 @@ public class LoadIMG : MonoBehaviour
                 // two children or GetChild throws.
                 go.transform.eulerAngles = this.transform.GetChild(1).eulerAngles;
                 // The quad lies at 0.1 by 0.1 times the ratio, matching the picture's proportions.
-                go.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f*ratio);
+                go.transform.localScale = new Vector3(0.1f, 0.1f*ratio, 0.1f);
                 go.GetComponent<Renderer>().material = MatImg;
                 go.GetComponent<Renderer>().material.SetTexture("_MainTex", tex);
                 Destroy(go.GetComponent<MeshCollider>());

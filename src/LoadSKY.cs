@@ -21,6 +21,7 @@ public class LoadSKY : MonoBehaviour
 	[SerializeField] GameObject Player;
 	Interactable interactable;
 	List<GameObject> ItemList;
+	Texture2D SkyTexture;
 
 	bool isClutched;
 
@@ -46,12 +47,15 @@ public class LoadSKY : MonoBehaviour
 			}
 
 			// GrabAかつGrabBがあったとき
-			if ((GrabActionA.GetStateDown(source) && GrabActionB.GetState(source)) || (GrabActionA.GetState(source) && GrabActionB.GetStateDown(source)))
+			if (((GrabActionA.GetStateDown(source) && GrabActionB.GetState(source)) || (GrabActionA.GetState(source) && GrabActionB.GetStateDown(source))) && ItemList.Any(x => x.GetComponent<Item>().State))
 			{
-				// First throws if no panel's Item.State is true, and also when the folder held no
-				// images and ItemList is empty.
+				// A press with no panel marked, or with no images in the folder, is ignored, so
+				// First always finds one.
 				var SelectedItem = ItemList.Where(x => x.GetComponent<Item>().State).First();
 				Texture2D t = ReadImage(SelectedItem.GetComponent<Item>().Path);
+				// The previous choice's texture is released, as nothing else uses it.
+				Destroy(SkyTexture);
+				SkyTexture = t;
 				SkyBox.SetTexture("_MainTex", t);
 			}
 

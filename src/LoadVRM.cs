@@ -150,12 +150,12 @@ public class LoadVRM : MonoBehaviour
             bool ButtonB = GrabActionA.GetStateDown(source) && GrabActionB.GetState(source);
             bool ButtonA = GrabActionA.GetState(source) && GrabActionB.GetStateDown(source);
 
-            if (ButtonB || ButtonA)
+            if ((ButtonB || ButtonA) && ItemList.Any(x => x.GetComponent<Item>().State))
             {
                 if (Mode != LoadMode.Animation)
                 {
-                    // First() throws if no Item has State set, so a confirm press needs a
-                    // highlighted entry in the list.
+                    // A confirm press with no highlighted entry in the list is ignored, so First()
+                    // always finds one.
                     GameObject item = ItemList.Where(x => x.GetComponent<Item>().State).First();
                     string path = item.GetComponent<Item>().Path;
                     CharacterLicense license = item.GetComponent<Item>().License;

@@ -92,7 +92,7 @@ public class ResetCtrlPos : MonoBehaviour
 
     private void ClearParent(GameObject hand)
     {
-        for (int i = 0; i < hand.transform.childCount; i++)
+        for (int i = hand.transform.childCount - 1; i >= 0; i--)
         {
             Transform obj = hand.transform.GetChild(i);
 

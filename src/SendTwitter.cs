@@ -198,12 +198,12 @@ public class SendTwitter : MonoBehaviour
 
             m_AccessTokenResponse = response;
 
-            // These are also kept in PlayerPrefs, but Start restores the login only from the
-            // "Twitter" file.
+            // These are also kept in PlayerPrefs, the token and its secret encrypted as in the file,
+            // but Start restores the login only from the "Twitter" file.
             PlayerPrefs.SetString(PLAYER_PREFS_TWITTER_USER_ID, response.UserId);
             PlayerPrefs.SetString(PLAYER_PREFS_TWITTER_USER_SCREEN_NAME, response.ScreenName);
-            PlayerPrefs.SetString(PLAYER_PREFS_TWITTER_USER_TOKEN, response.Token);
-            PlayerPrefs.SetString(PLAYER_PREFS_TWITTER_USER_TOKEN_SECRET, response.TokenSecret);
+            PlayerPrefs.SetString(PLAYER_PREFS_TWITTER_USER_TOKEN, AESCryption.Encrypt(response.Token));
+            PlayerPrefs.SetString(PLAYER_PREFS_TWITTER_USER_TOKEN_SECRET, AESCryption.Encrypt(response.TokenSecret));
 
             State.text = "Twitter(認可済)";
             State.color = new Color(0.7f, 0.7f, 1.0f);

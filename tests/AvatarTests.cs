@@ -95,6 +95,22 @@ public class AvatarTests : SceneTest
     }
 
     [Fact]
+    public void HandlesAtRestLeaveTheFaceAndFingersStillWhenTheirBonesTurn()
+    {
+        Pick("Local", Models.Humanoid("Alice"));
+        Accept("Local");
+        var mouth = With<LinkMouth>().Single(o => o.activeSelf);
+        Run($"grab R {mouth.name}\npress R A\npress R B\nframes 1\nrelease R A\nrelease R B\ndrop R\nframes 1");
+        mouth.transform.localPosition = mouth.GetComponent<LinkMouth>().Offset;
+        Find("Head").transform.localEulerAngles = new Vector3(-30, 0, 0);
+        Find("LeftHand").transform.localEulerAngles = new Vector3(0, 0, 30);
+        Run("frames 1");
+        var body = Find("Body").GetComponent<SkinnedMeshRenderer>();
+        Assert.All(Models.Presets.Select((p, i) => body.GetBlendShapeWeight(i)), w => Near(0, w));
+        Near(Vector3.right, Find("LeftRingProximal").transform.localRotation * Vector3.right);
+    }
+
+    [Fact]
     public void WorldModeBonesTakeTheirHandlesWorldRotation()
     {
         Pick("World", Models.Humanoid("Alice"));

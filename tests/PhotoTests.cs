@@ -78,11 +78,11 @@ public class PhotoTests : SceneTest
         Run("grab R KEY");
         Move("KEY", panel.position + new Vector3(0, 0, 0.4f));
         Run("frames 1");
-        Near(new Vector3(0.4f, 0.4f, 0.4f * 18 / 32f), panel.localScale);
+        Near(new Vector3(0.4f, 0.4f * 18 / 32f, 0.4f * 18 / 32f), panel.localScale);
         Assert.Equal("CamMatScaleAct", MaterialOf("KEY").name);
         Run("drop R\nframes 1\nmove Plane 3 3 3\nframes 1");
         Near(new Vector3(3, 3, 3.4f), Find("KEY").transform.position);
-        Near(new Vector3(0.4f, 0.4f, 0.4f * 18 / 32f), panel.localScale);
+        Near(new Vector3(0.4f, 0.4f * 18 / 32f, 0.4f * 18 / 32f), panel.localScale);
         Assert.Equal("CamMatScale", MaterialOf("KEY").name);
     }
 
@@ -106,19 +106,24 @@ public class PhotoTests : SceneTest
         var picture = (Texture2D)quad.GetComponent<Renderer>().material.mainTexture;
         Assert.Equal(10, picture.width);
         Assert.True(picture.GetPixel(5, 5).g > 0.9f);
-        Near(new Vector3(0.1f, 0.1f, 0.3f), quad.transform.localScale);
+        Near(new Vector3(0.1f, 0.3f, 0.1f), quad.transform.localScale);
         Assert.Same(quad.transform, Find("KEY").GetComponent<LinkScale>().Target);
+        Run("grab R KEY");
+        Move("KEY", quad.transform.position + new Vector3(0.2f, 0, 0));
+        Run("frames 1");
+        Near(new Vector3(0.2f, 0.6f, 0.6f), quad.transform.localScale);
+        Run("drop R");
 
         Run("drop L\nframes 1");
         Assert.DoesNotContain(Host.Ordered(), o => o.name == "IMG");
     }
 
     [Fact]
-    public void LoadIMGWithNothingMarkedPrintsTheErrorAndGoesOn()
+    public void LoadIMGWithNothingMarkedIgnoresThePress()
     {
         WriteImage("IMG/wide.png", 4, 2, 255, 0, 0);
         Run("grab L LoadIMG\nframes 1\npress L A\npress L B\nframes 1\nstick L 0 1\nframes 1");
-        Assert.Contains("InvalidOperationException", Output.ToString());
+        Assert.DoesNotContain("Exception", Output.ToString());
         Near(new Vector3(0, 0.2f, -1.5f), Find("IMG").transform.localPosition);
         Assert.DoesNotContain(Host.Ordered(), o => o.name == "Quad");
     }
@@ -129,7 +134,9 @@ public class PhotoTests : SceneTest
         WriteImage("SKY/_Blank.png", 1, 1, 0, 0, 0);
         WriteImage("SKY/sky.jpg", 8, 4, 0, 0, 255);
         var skybox = Host.Scene.Skybox;
-        Run("grab L LoadSKY\nframes 1\nmove R SKY#2\nframes 1\npress L A\npress L B\nframes 1");
+        Run("grab L LoadSKY\nframes 1\npress L A\npress L B\nframes 1\nrelease L A\nrelease L B");
+        Assert.DoesNotContain("Exception", Output.ToString());
+        Run("move R SKY#2\nframes 1\npress L A\npress L B\nframes 1");
         Assert.Equal(8, skybox.GetTexture("_MainTex").width);
         Run("release L A\nrelease L B\nmove R SKY#1\nframes 2\npress L A\npress L B\nframes 1");
         Assert.Null(skybox.GetTexture("_MainTex"));

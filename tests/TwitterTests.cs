@@ -24,6 +24,8 @@ public class TwitterTests : SceneTest
         Assert.Equal(5, saved.Length);
         Assert.StartsWith(saved[2] + "-", saved[0]);
         Assert.Equal("user" + saved[2], saved[3]);
+        Assert.Equal(saved[0], AESCryption.Decrypt(UnityEngine.PlayerPrefs.GetString("TwitterUserToken")));
+        Assert.Equal(saved[1], AESCryption.Decrypt(UnityEngine.PlayerPrefs.GetString("TwitterUserTokenSecret")));
     }
 
     [Fact]
@@ -64,6 +66,7 @@ public class TwitterTests : SceneTest
     public void AESCryptionGivesTheTextBackAndRefusesWhatIsNotBase64()
     {
         Assert.Equal("a,b,c,", AESCryption.Decrypt(AESCryption.Encrypt("a,b,c,")));
+        Assert.Equal("a\nb\r\nc", AESCryption.Decrypt(AESCryption.Encrypt("a\nb\r\nc")));
         Assert.Throws<FormatException>(() => AESCryption.Decrypt("not base64!"));
     }
 }

@@ -15,10 +15,6 @@ namespace Valve.VR
         }
     }
 
-    public class SteamVR_TrackedObject : MonoBehaviour
-    {
-    }
-
     /// <summary>The pose of the controller of inputSource: the hand's pose in the rig, as the host moves it.</summary>
     public class SteamVR_Behaviour_Pose : MonoBehaviour
     {

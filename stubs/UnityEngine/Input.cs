@@ -43,5 +43,7 @@ namespace UnityEngine
         static readonly System.Collections.Generic.Dictionary<string, string> values = new System.Collections.Generic.Dictionary<string, string>();
 
         public static void SetString(string key, string value) => values[key] = value;
+
+        public static string GetString(string key) => values.TryGetValue(key, out string value) ? value : "";
     }
 }
